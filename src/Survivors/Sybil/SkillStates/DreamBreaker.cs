@@ -16,6 +16,47 @@ namespace SybilMod.Survivors.Sybil.SkillStates
         private bool connected;
         private bool swished;
 
+        public override void OnEnter()
+        {
+            movement = GetComponent<SybilMovement>();
+            aerial = characterMotor && !characterMotor.isGrounded;
+            // With the weapon thrown she kicks instead of swinging.
+            unarmed = movement && movement.WeaponOut;
+            int powerLevel = movement ? movement.PowerLevel : 0;
+
+            hitboxGroupName = "SwordGroup";
+            // The third grounded swing is the finisher.
+            damageCoefficient = unarmed ? SybilStaticValues.unarmedDamageCoefficient
+                : aerial ? SybilStaticValues.airSwingDamageCoefficient
+                : swingIndex == 2 ? SybilStaticValues.finisherDamageCoefficient
+                : SybilStaticValues.swingDamageCoefficient;
+            // Level 3 makes every hit 30% stronger.
+            if (powerLevel >= 3)
+            {
+                damageCoefficient *= 1f + SybilStaticValues.powerDamageBonus;
+            }
+            procCoefficient = 1f;
+
+            baseDuration = 0.5f;
+            attackStartPercentTime = 0.2f;
+            attackEndPercentTime = 0.5f;
+
+            swingEffectPrefab = SybilAssets.swingEffect;
+            hitEffectPrefab = SybilAssets.hitEffect;
+            impactSound = SybilAssets.hitSound.index;
+            swish = SybilAssets.swishSounds[swingIndex];
+
+            // Level 2 widens the sword's reach for this swing; OnExit puts the scale back.
+            if (powerLevel >= 2)
+            {
+                hitbox = FindHitBoxGroup(hitboxGroupName).hitBoxes[0].transform;
+                hitboxScale = hitbox.localScale;
+                hitbox.localScale = hitboxScale * SybilStaticValues.powerRangeScale;
+            }
+
+            base.OnEnter();
+        }
+
         protected override void PlayAttackAnimation()
         {
             string animation;
