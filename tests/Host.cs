@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using BepInEx.Bootstrap;
 using BepInEx.Logging;
+using RoR2;
 using RoR2.ContentManagement;
 using UnityEngine;
 using Xunit;
@@ -27,6 +28,37 @@ namespace SybilMod.Tests
             Chainloader.LoadPlugins(Path.Combine(folder ?? BuildFolder, "SybilMod.dll"));
             ContentManager.LoadContent();
         }
+
+        public CharacterBody sybil;
+
+        // A run on a wide floor at height 0, with Sybil standing at the origin as the player.
+        public Host Run()
+        {
+            Game.StartRun();
+            Game.AddWorldBox(new Vector3(0f, -0.5f, 0f), new Vector3(400f, 1f, 400f));
+            sybil = Game.SpawnBody("TeltelixSybilBody", new Vector3(0f, 0.91f, 0f), TeamIndex.Player, true);
+            Engine.Step(0.1f);
+            return this;
+        }
+
+        public dynamic Movement => sybil.GetComponents<MonoBehaviour>().First(c => c.GetType().Name == "SybilMovement");
+
+        public EntityStateMachine Machine(string name) => EntityStateMachine.FindByCustomName(sybil.gameObject, name);
+
+        // A press of one step, then let go.
+        public static void Tap(ref InputBankTest.ButtonState button)
+        {
+            button.PushState(true);
+            Engine.Step();
+            button.PushState(false);
+        }
+
+        public InputBankTest Input => sybil.inputBank;
+        public CharacterMotor Motor => sybil.characterMotor;
+
+        public static float Flat(Vector3 v) => new Vector3(v.x, 0f, v.z).magnitude;
+
+        public string[] Sounds => AkSoundEngine.posted.Select(p => p.eventName).ToArray();
 
         public IEnumerable<LogEventArgs> Errors => log.Where(e => e.Level <= LogLevel.Error);
 

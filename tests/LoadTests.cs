@@ -34,7 +34,7 @@ namespace SybilMod.Tests
 
             Assert.Contains("asset bundle is missing or has no model", Assert.Single(host.Errors).Data.ToString());
             Assert.Empty(Catalogs.survivorDefs);
-            Assert.Empty(Catalogs.bodyPrefabs);
+            Assert.Null(Body);
             // Awake went on: the sound bank was loaded after the survivor gave up.
             Assert.NotEqual(0u, Util.PlaySound("Play_Sybil_Jump", null));
         }

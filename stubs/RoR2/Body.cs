@@ -281,6 +281,18 @@ namespace RoR2
 
         public Vector3 aimOrigin => transform.position;
 
+        // Each button is held as it is until it is pushed again, so a press is just pressed
+        // for one step.
+        private void LateUpdate()
+        {
+            skill1.PushState(skill1.down);
+            skill2.PushState(skill2.down);
+            skill3.PushState(skill3.down);
+            skill4.PushState(skill4.down);
+            jump.PushState(jump.down);
+            sprint.PushState(sprint.down);
+        }
+
         public Ray GetAimRay()
         {
             return new Ray(aimOrigin, aimDirection);

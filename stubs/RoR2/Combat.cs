@@ -1,5 +1,5 @@
 // Stand-in for the game's combat: health and damage, the damage event, melee and blast attacks,
-// effects, on-hit steps, target searches and indicators, sounds, and the one seedable random.
+// effects, on-hit steps, sounds, and the one seedable random.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -167,56 +167,6 @@ namespace RoR2
         }
 
         public static void SimpleImpactEffect(GameObject effectPrefab, Vector3 hitPos, Vector3 normal, bool transmit)
-        {
-        }
-    }
-
-    public static class FriendlyFireManager
-    {
-        public static bool ShouldDirectHitProceed(HealthComponent victim, TeamIndex attackerTeamIndex)
-        {
-            TeamComponent team = victim.GetComponent<TeamComponent>();
-            return !team || team.teamIndex != attackerTeamIndex;
-        }
-    }
-
-    public class BullseyeSearch
-    {
-        public enum SortMode
-        {
-            Angle,
-            DistanceAndAngle
-        }
-
-        public Vector3 searchOrigin;
-        public Vector3 searchDirection;
-        public float maxDistanceFilter = float.PositiveInfinity;
-        public float maxAngleFilter = 180f;
-        public TeamMask teamMaskFilter;
-        public SortMode sortMode;
-        public bool filterByLoS = true;
-
-        public void RefreshCandidates()
-        {
-        }
-
-        public void FilterOutGameObject(GameObject gameObject)
-        {
-        }
-
-        public IEnumerable<HurtBox> GetResults()
-        {
-            return new HurtBox[0];
-        }
-    }
-
-    public class Indicator
-    {
-        public Transform targetTransform;
-        public bool active;
-        public GameObject visualizerInstance;
-
-        public Indicator(GameObject owner, GameObject visualizerPrefab)
         {
         }
     }

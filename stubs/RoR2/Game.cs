@@ -143,6 +143,10 @@ namespace RoR2
             Buffs.HiddenInvincibility = ScriptableObject.CreateInstance<BuffDef>();
             Buffs.HiddenInvincibility.name = "bdHiddenInvincibility";
             pack.buffDefs.Add(new[] { Buffs.HiddenInvincibility });
+            // A plain monster to fight: the body template, sturdier.
+            GameObject lemurian = Cloner.Clone(GameAssets.Load<GameObject>("Prefabs/CharacterBodies/CommandoBody"), "LemurianBody", null, true, out _);
+            lemurian.GetComponent<CharacterBody>().baseMaxHealth = 1000f;
+            pack.bodyPrefabs.Add(new[] { lemurian });
             return pack;
         }
     }

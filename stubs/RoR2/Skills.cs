@@ -1,7 +1,8 @@
 // Stand-in for the game's skills: skill definitions and families, the skill slots of a body, and
-// each slot's stock, recharge and activation on its state machine.
+// each slot's stock, recharge, combo step and activation on its state machine.
 using System;
 using EntityStates;
+using RoR2.Skills;
 using UnityEngine;
 
 namespace RoR2
@@ -33,18 +34,84 @@ namespace RoR2
         public PassiveSkill passiveSkill;
     }
 
+    // A skill slot: the family's default variant, its stock and recharge, and for a stepped
+    // skill the next step, which goes back to the first once the grace time has passed outside
+    // the skill's state.
     public class GenericSkill : MonoBehaviour
     {
         public string skillName;
-        public Skills.SkillFamily _skillFamily;
+        public SkillFamily _skillFamily;
 
-        public Skills.SkillFamily skillFamily => _skillFamily;
+        public SkillFamily skillFamily => _skillFamily;
+        public SkillDef skillDef => _skillFamily ? _skillFamily.defaultSkillDef : null;
 
         public int stock { get; set; }
+        public int step { get; private set; }
+
+        private float rechargeStopwatch;
+        private float stepResetTimer;
+        private EntityState lastState;
+        private EntityStateMachine stateMachine;
+
+        private void Start()
+        {
+            if (!skillDef)
+            {
+                return;
+            }
+            stateMachine = EntityStateMachine.FindByCustomName(gameObject, skillDef.activationStateMachineName);
+            stock = skillDef.baseMaxStock;
+        }
 
         public void AddOneStock()
         {
             stock++;
+        }
+
+        private void FixedUpdate()
+        {
+            if (!skillDef)
+            {
+                return;
+            }
+            if (stock < skillDef.baseMaxStock)
+            {
+                rechargeStopwatch += Time.fixedDeltaTime;
+                if (rechargeStopwatch >= skillDef.baseRechargeInterval)
+                {
+                    rechargeStopwatch = 0f;
+                    stock = Math.Min(stock + skillDef.rechargeStock, skillDef.baseMaxStock);
+                }
+            }
+            if (skillDef is SteppedSkillDef stepped)
+            {
+                stepResetTimer = stateMachine.state == lastState ? 0f : stepResetTimer + Time.fixedDeltaTime;
+                if (stepResetTimer > stepped.stepGraceDuration)
+                {
+                    step = 0;
+                }
+            }
+        }
+
+        // Activates the skill's state when there is stock and the running (or next) state lets
+        // the skill's priority interrupt it.
+        public bool ExecuteIfReady()
+        {
+            if (!skillDef || !stateMachine || stock < skillDef.requiredStock || stateMachine.pendingPriority > skillDef.interruptPriority)
+            {
+                return false;
+            }
+            EntityState state = skillDef.activationState.Instantiate();
+            if (skillDef is SteppedSkillDef stepped && state is SteppedSkillDef.IStepSetter stepSetter)
+            {
+                stepSetter.SetStep(step);
+                step = (step + 1) % stepped.stepCount;
+            }
+            stock -= skillDef.stockToConsume;
+            lastState = state;
+            stepResetTimer = 0f;
+            stateMachine.SetNextState(state);
+            return true;
         }
     }
 }

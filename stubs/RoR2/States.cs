@@ -25,6 +25,9 @@ namespace RoR2
             }
         }
 
+        // What a skill has to reach to interrupt the running state, or the one already next.
+        internal InterruptPriority pendingPriority => (nextState ?? state)?.GetMinimumInterruptPriority() ?? InterruptPriority.Any;
+
         public void SetNextState(EntityState newNextState)
         {
             nextState = newNextState;
@@ -55,6 +58,10 @@ namespace RoR2
 
         private void Update()
         {
+            if (nextState != null)
+            {
+                SetState(nextState);
+            }
             state?.Update();
         }
 
@@ -215,15 +222,63 @@ namespace EntityStates
 
     public class BaseSkillState : BaseState
     {
-        public GenericSkill activatorSkillSlot;
     }
 
+    // The body's main state: move, aim and sprint input to the motor and the direction, the
+    // jump, and the skills from their buttons.
     public class GenericCharacterMain : BaseState
     {
         protected bool jumpInputReceived;
 
+        public override void FixedUpdate()
+        {
+            base.FixedUpdate();
+            if (!inputBank)
+            {
+                return;
+            }
+            Vector3 move = inputBank.moveVector;
+            jumpInputReceived = inputBank.jump.justPressed;
+            if (characterMotor)
+            {
+                characterMotor.moveDirection = move;
+            }
+            if (characterDirection && new Vector3(move.x, 0f, move.z).sqrMagnitude > 0.01f)
+            {
+                characterDirection.forward = new Vector3(move.x, 0f, move.z).normalized;
+            }
+            if (characterBody)
+            {
+                characterBody.isSprinting = inputBank.sprint.down;
+            }
+            ProcessJump();
+            if (skillLocator)
+            {
+                UseSkill(skillLocator.primary, inputBank.skill1);
+                UseSkill(skillLocator.secondary, inputBank.skill2);
+                UseSkill(skillLocator.utility, inputBank.skill3);
+                UseSkill(skillLocator.special, inputBank.skill4);
+            }
+        }
+
+        // A skill that must be pressed goes on a fresh press only; others while held.
+        private static void UseSkill(GenericSkill skill, InputBankTest.ButtonState button)
+        {
+            if (skill && skill.skillDef && (skill.skillDef.mustKeyPress ? button.justPressed : button.down))
+            {
+                skill.ExecuteIfReady();
+            }
+        }
+
+        // Up at the jump power, one jump used; none past the body's jump count.
         public virtual void ProcessJump()
         {
+            if (jumpInputReceived && characterBody && characterMotor && characterMotor.jumpCount < characterBody.maxJumpCount)
+            {
+                characterMotor.Motor.ForceUnground();
+                characterMotor.velocity.y = characterBody.jumpPower;
+                characterMotor.jumpCount++;
+            }
         }
     }
 

@@ -1,6 +1,6 @@
 // Stand-in for the engine's scene, player loop, transforms, time and console. Engine.Step
-// advances one fixed step: Start where due, then FixedUpdate, Update, LateUpdate and OnGUI of
-// every running behaviour, then the deferred destroys.
+// advances one fixed step: the physics simulation, then Start where due and FixedUpdate, Update,
+// LateUpdate and OnGUI of every running behaviour, then the deferred destroys.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -16,6 +16,9 @@ namespace UnityEngine
         internal static readonly List<Object> destroyQueue = new List<Object>();
         internal static bool makingAssets;
         private static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
+
+        // The physics simulation, at the start of every step.
+        internal static event Action physicsStep;
 
         // The host's parts clear their own state here.
         public static event Action onReset;
@@ -53,6 +56,7 @@ namespace UnityEngine
         {
             Time.deltaTime = Time.fixedDeltaTime;
             Time.time += Time.fixedDeltaTime;
+            physicsStep?.Invoke();
             Run("FixedUpdate");
             Run("Update");
             Run("LateUpdate");
