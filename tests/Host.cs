@@ -37,9 +37,22 @@ namespace SybilMod.Tests
             Game.StartRun();
             Game.AddWorldBox(new Vector3(0f, -0.5f, 0f), new Vector3(400f, 1f, 400f));
             sybil = Game.SpawnBody("TeltelixSybilBody", new Vector3(0f, 0.91f, 0f), TeamIndex.Player, true);
+            // No crits, so each hit deals its coefficient of her damage of 12.
+            sybil.baseCrit = 0f;
             Engine.Step(0.1f);
             return this;
         }
+
+        // A plain monster with 1000 health, standing on the floor at the point.
+        public static CharacterBody Enemy(float x, float z)
+        {
+            return Game.SpawnBody("LemurianBody", new Vector3(x, 0.91f, z), TeamIndex.Monster, false);
+        }
+
+        // The damage of each hit on an enemy, in order.
+        public static float[] Hits => GlobalEventManager.hits.Where(h => h.step == "OnHitEnemy").Select(h => h.damageInfo.damage).ToArray();
+
+        public int Buff(string name) => sybil.GetBuffCount(Catalogs.FindBuffDef(name));
 
         public dynamic Movement => sybil.GetComponents<MonoBehaviour>().First(c => c.GetType().Name == "SybilMovement");
 

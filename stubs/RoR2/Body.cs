@@ -249,9 +249,19 @@ namespace RoR2
         public CharacterCameraParams cameraParams;
     }
 
+    // The body's facing; the model base turns to it.
     public class CharacterDirection : MonoBehaviour
     {
         public Vector3 forward = Vector3.forward;
+        public Transform targetTransform;
+
+        private void LateUpdate()
+        {
+            if (targetTransform)
+            {
+                targetTransform.rotation = Util.QuaternionSafeLookRotation(new Vector3(forward.x, 0f, forward.z));
+            }
+        }
     }
 
     public class InputBankTest : MonoBehaviour

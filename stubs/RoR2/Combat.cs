@@ -58,13 +58,33 @@ namespace RoR2
             health = fullHealth;
         }
 
+        // Refused while the body is invincible; a crit doubles the damage. Health stops at 0,
+        // which is death, and the game hears of every hit that lands.
         public void TakeDamage(DamageInfo damageInfo)
         {
+            if (!alive || body.HasBuff(RoR2Content.Buffs.HiddenInvincibility))
+            {
+                return;
+            }
+            health = Mathf.Max(0f, health - (damageInfo.crit ? damageInfo.damage * 2f : damageInfo.damage));
+            GlobalEventManager.ServerDamageDealt(new DamageReport
+            {
+                damageInfo = damageInfo,
+                attackerBody = damageInfo.attacker ? damageInfo.attacker.GetComponent<CharacterBody>() : null,
+                victimBody = body
+            });
+        }
+
+        public float Heal(float amount, ProcChainMask procChainMask)
+        {
+            float before = health;
+            health = Mathf.Min(fullHealth, health + amount);
+            return health - before;
         }
 
         public float HealFraction(float fraction, ProcChainMask procChainMask)
         {
-            return 0f;
+            return Heal(fraction * fullHealth, procChainMask);
         }
     }
 
@@ -73,17 +93,31 @@ namespace RoR2
         public static GlobalEventManager instance;
         public static event Action<DamageReport> onServerDamageDealt;
 
+        // The on-hit steps that ran, in order: "OnHitEnemy" or "OnHitAll", with the hit.
+        public static readonly List<(string step, DamageInfo damageInfo, GameObject victim)> hits = new List<(string, DamageInfo, GameObject)>();
+
         static GlobalEventManager()
         {
-            Engine.onReset += () => onServerDamageDealt = null;
+            Engine.onReset += () =>
+            {
+                onServerDamageDealt = null;
+                hits.Clear();
+            };
+        }
+
+        internal static void ServerDamageDealt(DamageReport report)
+        {
+            onServerDamageDealt?.Invoke(report);
         }
 
         public void OnHitEnemy(DamageInfo damageInfo, GameObject victim)
         {
+            hits.Add(("OnHitEnemy", damageInfo, victim));
         }
 
         public void OnHitAll(DamageInfo damageInfo, GameObject hitObject)
         {
+            hits.Add(("OnHitAll", damageInfo, hitObject));
         }
     }
 
@@ -107,9 +141,51 @@ namespace RoR2
         public NetworkSoundEventIndex impactSound = NetworkSoundEventIndex.Invalid;
         public DamageTypeCombo damageType = DamageTypeCombo.Generic;
 
+        private readonly HashSet<HealthComponent> ignoredHealthComponents = new HashSet<HealthComponent>();
+
+        // Hits each hurt box of another team inside the group's boxes, each health component once
+        // in this attack's life. True when this call hit anything.
         public bool Fire()
         {
-            return false;
+            bool hitAny = false;
+            foreach (HitBox hitBox in hitBoxGroup ? hitBoxGroup.hitBoxes : new HitBox[0])
+            {
+                if (!hitBox.gameObject.activeInHierarchy)
+                {
+                    continue;
+                }
+                Transform box = hitBox.transform;
+                foreach (Collider collider in Physics.OverlapBox(box.position, box.lossyScale * 0.5f, box.rotation, LayerIndex.entityPrecise.mask))
+                {
+                    HurtBox hurtBox = collider.GetComponent<HurtBox>();
+                    HealthComponent victim = hurtBox ? hurtBox.healthComponent : null;
+                    if (!victim || !FriendlyFireManager.ShouldDirectHitProceed(victim, teamIndex) || !ignoredHealthComponents.Add(victim))
+                    {
+                        continue;
+                    }
+                    DamageInfo damageInfo = new DamageInfo
+                    {
+                        attacker = attacker,
+                        inflictor = inflictor,
+                        damage = damage,
+                        crit = isCrit,
+                        position = collider.transform.position,
+                        force = forceVector,
+                        procCoefficient = procCoefficient,
+                        damageType = damageType
+                    };
+                    victim.TakeDamage(damageInfo);
+                    GlobalEventManager.instance.OnHitEnemy(damageInfo, victim.gameObject);
+                    GlobalEventManager.instance.OnHitAll(damageInfo, victim.gameObject);
+                    if (hitEffectPrefab)
+                    {
+                        EffectManager.SimpleImpactEffect(hitEffectPrefab, damageInfo.position, -forceVector, true);
+                    }
+                    EffectManager.SimpleSoundEffect(impactSound, damageInfo.position, true);
+                    hitAny = true;
+                }
+            }
+            return hitAny;
         }
     }
 
@@ -135,8 +211,38 @@ namespace RoR2
         public DamageTypeCombo damageType;
         public AttackerFiltering attackerFiltering;
 
+        // Each health component of another team with a hurt box in the sphere, once. SweetSpot:
+        // full damage within a quarter of the radius, half beyond.
         public void Fire()
         {
+            HashSet<HealthComponent> hit = new HashSet<HealthComponent>();
+            foreach (Collider collider in Physics.OverlapSphere(position, radius, LayerIndex.entityPrecise.mask))
+            {
+                HurtBox hurtBox = collider.GetComponent<HurtBox>();
+                HealthComponent victim = hurtBox ? hurtBox.healthComponent : null;
+                if (!victim || victim.gameObject == attacker && attackerFiltering == AttackerFiltering.NeverHitSelf
+                    || !FriendlyFireManager.ShouldDirectHitProceed(victim, teamIndex) || !hit.Add(victim))
+                {
+                    continue;
+                }
+                Vector3 closest = collider.ClosestPoint(position);
+                float distance = (closest - position).magnitude;
+                float falloff = falloffModel == FalloffModel.SweetSpot && distance > radius * 0.25f ? 0.5f : 1f;
+                DamageInfo damageInfo = new DamageInfo
+                {
+                    attacker = attacker,
+                    inflictor = inflictor,
+                    damage = baseDamage * falloff,
+                    crit = crit,
+                    position = closest,
+                    force = (closest - position).normalized * baseForce * falloff + bonusForce,
+                    procCoefficient = procCoefficient,
+                    damageType = damageType
+                };
+                victim.TakeDamage(damageInfo);
+                GlobalEventManager.instance.OnHitEnemy(damageInfo, victim.gameObject);
+                GlobalEventManager.instance.OnHitAll(damageInfo, victim.gameObject);
+            }
         }
     }
 
@@ -158,16 +264,32 @@ namespace RoR2
 
     public static class EffectManager
     {
-        public static void SpawnEffect(GameObject effectPrefab, EffectData effectData, bool transmit)
+        // Every effect spawned, in order, with where.
+        public static readonly List<(GameObject prefab, EffectData effectData)> spawned = new List<(GameObject, EffectData)>();
+
+        static EffectManager()
         {
+            Engine.onReset += () => spawned.Clear();
         }
 
+        public static void SpawnEffect(GameObject effectPrefab, EffectData effectData, bool transmit)
+        {
+            spawned.Add((effectPrefab, effectData));
+        }
+
+        // Plays the network sound event of that index, if the game has one.
         public static void SimpleSoundEffect(NetworkSoundEventIndex soundEventIndex, Vector3 position, bool transmit)
         {
+            NetworkSoundEventDef sound = Catalogs.GetNetworkSoundEventDef(soundEventIndex);
+            if (sound)
+            {
+                AkSoundEngine.PostEvent(sound.eventName, null);
+            }
         }
 
         public static void SimpleImpactEffect(GameObject effectPrefab, Vector3 hitPos, Vector3 normal, bool transmit)
         {
+            SpawnEffect(effectPrefab, new EffectData { origin = hitPos, rotation = Util.QuaternionSafeLookRotation(normal) }, transmit);
         }
     }
 

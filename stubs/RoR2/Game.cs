@@ -66,6 +66,7 @@ namespace RoR2
             modelBase.transform.SetParent(body.transform, false);
             modelBase.transform.localPosition = new Vector3(0f, -0.91f, 0f);
             body.AddComponent<ModelLocator>().modelBaseTransform = modelBase.transform;
+            body.GetComponent<CharacterDirection>().targetTransform = modelBase.transform;
             foreach (string machine in new[] { "Body", "Weapon" })
             {
                 EntityStateMachine stateMachine = body.AddComponent<EntityStateMachine>();

@@ -1,5 +1,5 @@
 // Stand-in for the engine's physics queries: colliders (box, sphere, capsule) on layers,
-// rays and sphere overlaps against the running ones, and gravity.
+// rays, box and sphere overlaps against the running ones, and gravity.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -242,6 +242,37 @@ namespace UnityEngine
                 }
             }
             return found;
+        }
+
+        // Colliders touching the box, found by projecting between the two shapes in turn.
+        internal static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation, int layerMask)
+        {
+            Vector3 InBox(Vector3 point)
+            {
+                Vector3 local = Quaternion.Inverse(orientation) * (point - center);
+                for (int axis = 0; axis < 3; axis++)
+                {
+                    local[axis] = Mathf.Clamp(local[axis], -Mathf.Abs(halfExtents[axis]), Mathf.Abs(halfExtents[axis]));
+                }
+                return center + orientation * local;
+            }
+
+            bool Touches(Collider collider)
+            {
+                Vector3 point = center;
+                for (int i = 0; i < 16; i++)
+                {
+                    Vector3 onCollider = collider.ClosestPoint(point);
+                    point = InBox(onCollider);
+                    if ((point - onCollider).sqrMagnitude < 1e-6f)
+                    {
+                        return true;
+                    }
+                }
+                return false;
+            }
+
+            return Colliders(layerMask, QueryTriggerInteraction.Collide).Where(Touches).ToArray();
         }
 
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
