@@ -16,9 +16,10 @@ namespace SybilMod.Tests
             CharacterBody enemy = Host.Enemy(0f, 2.5f);
 
             host.Input.skill1.PushState(true);
-            Engine.Step(1.6f);
+            Engine.Step(1.7f);
 
-            Assert.Equal(new[] { 28.8f, 28.8f, 40.8f }, Host.Hits.Take(3).Select(d => (float)System.Math.Round(d, 2)));
+            // The fourth swing starts the combo over.
+            Assert.Equal(new[] { 28.8f, 28.8f, 40.8f, 28.8f }, Host.Hits.Select(d => (float)System.Math.Round(d, 2)));
             Assert.Equal(1000f - Host.Hits.Sum(), enemy.healthComponent.health, 2);
             Assert.Contains("Play_Sybil_HitEnemy", host.Sounds);
             Assert.DoesNotContain("Play_Sybil_Swing1", host.Sounds);
@@ -75,6 +76,7 @@ namespace SybilMod.Tests
         {
             using Host host = new Host().Run();
             Host.Enemy(0f, 2.5f);
+            host.Input.aimDirection = Vector3.right;
             Host.Tap(ref host.Input.skill2);
             host.Input.skill1.PushState(true);
             while (Host.Hits.Length == 0)

@@ -170,7 +170,8 @@ namespace RoR2
             return box;
         }
 
-        // A body from a registered prefab, standing at the position, with a hurt box.
+        // A body from a registered prefab, standing at the position, with a hurt box: a sphere
+        // of the body's radius at its core.
         public static CharacterBody SpawnBody(string bodyName, Vector3 position, TeamIndex team, bool playerControlled)
         {
             GameObject prefab = Catalogs.FindBodyPrefab(bodyName);
@@ -180,9 +181,7 @@ namespace RoR2
             characterBody.isPlayerControlled = playerControlled;
             GameObject hurtBox = new GameObject("HurtBox") { layer = LayerIndex.entityPrecise.intVal };
             hurtBox.transform.SetParent(body.transform, false);
-            CapsuleCollider collider = hurtBox.AddComponent<CapsuleCollider>();
-            collider.radius = characterBody.radius;
-            collider.height = body.GetComponent<CapsuleCollider>().height;
+            hurtBox.AddComponent<SphereCollider>().radius = characterBody.radius;
             hurtBox.AddComponent<HurtBox>().healthComponent = characterBody.healthComponent;
             return characterBody;
         }

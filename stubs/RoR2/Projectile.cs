@@ -37,6 +37,7 @@ namespace RoR2.Projectile
 
     public class ProjectileNetworkTransform : MonoBehaviour
     {
+        // Clients would follow these values; the host has none to send them to.
         public void SetValuesFromTransform()
         {
         }
@@ -58,8 +59,19 @@ namespace RoR2.Projectile
     {
         public static ProjectileManager instance;
 
+        // A new projectile at the position and rotation, with its owner and damage.
         public void FireProjectile(FireProjectileInfo fireProjectileInfo)
         {
+            GameObject projectile = Object.Instantiate(fireProjectileInfo.projectilePrefab, fireProjectileInfo.position, fireProjectileInfo.rotation);
+            projectile.GetComponent<ProjectileController>().owner = fireProjectileInfo.owner;
+            ProjectileDamage damage = projectile.GetComponent<ProjectileDamage>();
+            if (damage)
+            {
+                damage.damage = fireProjectileInfo.damage;
+                damage.crit = fireProjectileInfo.crit;
+                damage.force = fireProjectileInfo.force;
+                damage.damageType = fireProjectileInfo.damageTypeOverride ?? damage.damageType;
+            }
         }
     }
 }
