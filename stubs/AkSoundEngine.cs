@@ -8,7 +8,6 @@ using UnityEngine;
 public enum AKRESULT
 {
     AK_Success = 1,
-    AK_Fail = 2,
     AK_FileNotFound = 66
 }
 

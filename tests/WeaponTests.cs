@@ -10,6 +10,8 @@ namespace SybilMod.Tests
     {
         private static Transform Hand(Host host) => host.sybil.modelLocator.modelTransform.Find("Armature/handSlot_R");
 
+        private static dynamic Tracker(Host host) => host.sybil.GetComponents<MonoBehaviour>().First(c => c.GetType().Name == "SybilKickTracker");
+
         private static void Aim(Host host, CharacterBody at) => host.Input.aimDirection = (at.corePosition - host.sybil.corePosition).normalized;
 
         // Throws at the enemy and waits until the weapon hovers over it.
@@ -174,7 +176,7 @@ namespace SybilMod.Tests
             Host.Enemy(0f, 75f);
             CharacterBody hidden = Host.Enemy(-20f, 20f);
             Game.AddWorldBox(new Vector3(-10f, 2f, 10f), new Vector3(3f, 4f, 3f));
-            dynamic tracker = host.sybil.GetComponents<MonoBehaviour>().First(c => c.GetType().Name == "SybilKickTracker");
+            dynamic tracker = Tracker(host);
             Indicator indicator = (Indicator)((object)tracker).GetType().GetField("indicator", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(tracker);
             Color Tint() => indicator.visualizerInstance.GetComponentInChildren<SpriteRenderer>().color;
 
@@ -206,7 +208,7 @@ namespace SybilMod.Tests
         {
             using Host host = new Host().Run();
             CharacterBody enemy = Host.Enemy(0f, 20f);
-            dynamic tracker = host.sybil.GetComponents<MonoBehaviour>().First(c => c.GetType().Name == "SybilKickTracker");
+            dynamic tracker = Tracker(host);
             Indicator indicator = (Indicator)((object)tracker).GetType().GetField("indicator", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(tracker);
             host.Input.aimDirection = Vector3.right;
             Host.Tap(ref host.Input.skill2);

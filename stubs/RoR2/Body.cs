@@ -74,8 +74,6 @@ namespace RoR2
         public float sprintingSpeedMultiplier = 1.45f;
 
         public float maxHealth { get; private set; }
-        public float regen { get; private set; }
-        public float armor { get; private set; }
         public float moveSpeed { get; private set; }
         public float jumpPower { get; private set; }
         public int maxJumpCount { get; private set; }
@@ -121,8 +119,6 @@ namespace RoR2
         public void RecalculateStats()
         {
             maxHealth = baseMaxHealth;
-            regen = baseRegen;
-            armor = baseArmor;
             moveSpeed = baseMoveSpeed * (isSprinting ? sprintingSpeedMultiplier : 1f);
             jumpPower = baseJumpPower;
             maxJumpCount = baseJumpCount;
@@ -327,30 +323,21 @@ namespace RoR2.CharacterAI
     {
         public enum TargetType
         {
-            CurrentEnemy,
-            NearestFriendlyInSkillRange,
-            CurrentLeader,
-            Custom
+            CurrentEnemy
         }
 
         public enum AimType
         {
-            None,
-            AtMoveTarget,
-            AtCurrentEnemy,
-            MoveDirection
+            AtMoveTarget
         }
 
         public enum ButtonPressType
         {
-            Hold,
-            Abstain,
-            TapContinuous
+            Hold
         }
 
         public enum MovementType
         {
-            Stop,
             ChaseMoveTarget,
             StrafeMovetarget,
             FleeMoveTarget

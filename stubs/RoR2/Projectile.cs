@@ -16,7 +16,6 @@ namespace RoR2.Projectile
         public float damage;
         public bool crit;
         public float force;
-        public DamageTypeCombo damageType;
     }
 
     public class ProjectileSimple : MonoBehaviour
@@ -70,7 +69,6 @@ namespace RoR2.Projectile
                 damage.damage = fireProjectileInfo.damage;
                 damage.crit = fireProjectileInfo.crit;
                 damage.force = fireProjectileInfo.force;
-                damage.damageType = fireProjectileInfo.damageTypeOverride ?? damage.damageType;
             }
         }
     }

@@ -46,7 +46,7 @@ namespace RoR2
         public SkillDef skillDef => _skillFamily ? _skillFamily.defaultSkillDef : null;
 
         public int stock { get; set; }
-        public int step { get; private set; }
+        private int step;
 
         private float rechargeStopwatch;
         private float stepResetTimer;

@@ -78,12 +78,7 @@ namespace EntityStates
     {
         Any,
         Skill,
-        PrioritySkill,
-        Pain,
-        Stun,
-        Frozen,
-        Vehicle,
-        Death
+        PrioritySkill
     }
 
     [Serializable]

@@ -1,4 +1,4 @@
-// Stand-in for the engine's scene, player loop, transforms, time and console. Engine.Step
+// Stand-in for the engine's scene, player loop, transforms and time. Engine.Step
 // advances one fixed step: the physics simulation, then Start where due and FixedUpdate, Update,
 // LateUpdate and OnGUI of every running behaviour, then the deferred destroys.
 using System;
@@ -156,24 +156,6 @@ namespace UnityEngine
         public static float fixedDeltaTime = 1f / 60f;
         public static float deltaTime = fixedDeltaTime;
         public static float time;
-
-        public static float fixedTime
-        {
-            get { return time; }
-        }
-    }
-
-    public static class Debug
-    {
-        public static void Log(object message)
-        {
-            Console.WriteLine(message);
-        }
-
-        public static void LogError(object message)
-        {
-            Console.Error.WriteLine(message);
-        }
     }
 
     public enum Space
@@ -192,7 +174,6 @@ namespace UnityEngine
         public Transform parent
         {
             get { return parentValue; }
-            set { SetParent(value, true); }
         }
 
         private Transform parentValue;

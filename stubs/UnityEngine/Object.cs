@@ -143,10 +143,6 @@ namespace UnityEngine
 
         public int layer;
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         // A game object made with new is in the scene, as in the engine.
         public GameObject(string name) : this(name, Engine.makingAssets)
         {
@@ -166,11 +162,6 @@ namespace UnityEngine
         public Transform transform
         {
             get { return (Transform)components[0]; }
-        }
-
-        public GameObject gameObject
-        {
-            get { return this; }
         }
 
         public bool activeSelf
@@ -251,11 +242,6 @@ namespace UnityEngine
             return components.OfType<T>().FirstOrDefault(c => (c as Object));
         }
 
-        public Component GetComponent(Type type)
-        {
-            return components.FirstOrDefault(c => type.IsInstanceOfType(c) && c);
-        }
-
         public T[] GetComponents<T>()
         {
             return components.OfType<T>().Where(c => (c as Object)).ToArray();
@@ -327,11 +313,6 @@ namespace UnityEngine
         public T GetComponent<T>()
         {
             return gameObject.GetComponent<T>();
-        }
-
-        public Component GetComponent(Type type)
-        {
-            return gameObject.GetComponent(type);
         }
 
         public T[] GetComponents<T>()

@@ -25,14 +25,12 @@ namespace UnityEngine
         public Vector3 point;
         public Vector3 normal;
         public float distance;
-        public Collider collider;
     }
 
     public abstract class Collider : Component
     {
         public bool enabled = true;
         public bool isTrigger;
-        public Vector3 center;
 
         // The ray in the collider's unscaled local space; t stays the world distance.
         internal abstract bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, out float distance, out Vector3 normal);
@@ -43,12 +41,12 @@ namespace UnityEngine
         {
             Vector3 p = Quaternion.Inverse(transform.rotation) * (world - transform.position);
             Vector3 s = transform.lossyScale;
-            return new Vector3(p.x / s.x, p.y / s.y, p.z / s.z) - center;
+            return new Vector3(p.x / s.x, p.y / s.y, p.z / s.z);
         }
 
         internal Vector3 World(Vector3 local)
         {
-            return transform.position + transform.rotation * Vector3.Scale(transform.lossyScale, local + center);
+            return transform.position + transform.rotation * Vector3.Scale(transform.lossyScale, local);
         }
 
         internal Vector3 LocalDirection(Vector3 world)
@@ -238,7 +236,7 @@ namespace UnityEngine
                 if (collider.Raycast(origin, direction, maxDistance, out float distance, out Vector3 normal) && (!found || distance < hitInfo.distance))
                 {
                     found = true;
-                    hitInfo = new RaycastHit { point = origin + direction * distance, normal = normal, distance = distance, collider = collider };
+                    hitInfo = new RaycastHit { point = origin + direction * distance, normal = normal, distance = distance };
                 }
             }
             return found;

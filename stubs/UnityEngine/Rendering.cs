@@ -58,11 +58,6 @@ namespace UnityEngine
             pixels[y * width + x] = color;
         }
 
-        public Color GetPixel(int x, int y)
-        {
-            return pixels[y * width + x];
-        }
-
         public void Apply()
         {
         }
@@ -87,7 +82,6 @@ namespace UnityEngine
         // The controller's layers, in order; the bundle names them.
         public string[] layers = new string[0];
         private readonly Dictionary<int, string> current = new Dictionary<int, string>();
-        private readonly Dictionary<string, float> floats = new Dictionary<string, float>();
 
         public int GetLayerIndex(string layerName)
         {
@@ -104,14 +98,9 @@ namespace UnityEngine
             current[layer < 0 ? 0 : layer] = stateName;
         }
 
+        // Parameters only pace the clips, which this stand-in does not play.
         public void SetFloat(string name, float value)
         {
-            floats[name] = value;
-        }
-
-        public float GetFloat(string name)
-        {
-            return floats.TryGetValue(name, out float value) ? value : 0f;
         }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
@@ -123,7 +112,6 @@ namespace UnityEngine
 
     public enum EventType
     {
-        Layout,
         Repaint
     }
 

@@ -17,10 +17,8 @@ namespace SybilMod.Modules.BaseStates
         public int swingIndex;
 
         protected string hitboxGroupName = "SwordGroup";
-        protected DamageTypeCombo damageType = DamageTypeCombo.Generic;
         protected float damageCoefficient = 2f;
         protected float procCoefficient = 1f;
-        protected float pushForce = 300f;
 
         protected float baseDuration = 1f;
         // The attack window, as fractions of duration.
@@ -47,14 +45,12 @@ namespace SybilMod.Modules.BaseStates
 
             attack = new OverlapAttack
             {
-                damageType = damageType,
                 attacker = gameObject,
                 inflictor = gameObject,
                 teamIndex = GetTeam(),
                 damage = damageCoefficient * damageStat,
                 procCoefficient = procCoefficient,
                 hitEffectPrefab = hitEffectPrefab,
-                forceVector = GetAimRay().direction * pushForce,
                 hitBoxGroup = FindHitBoxGroup(hitboxGroupName),
                 isCrit = RollCrit(),
                 impactSound = impactSound
