@@ -61,14 +61,20 @@ namespace SybilMod.Tests
             Assert.Equal(4, host.Sounds.Count(s => s == "Play_Sybil_AirKick"));
         }
 
+        // Up in the air, aiming at a wall whose face is half a unit short of x.
+        private static Host JumpAtWall(float x)
+        {
+            Host host = new Host().Run();
+            Game.AddWorldBox(new Vector3(x, 5f, 0f), new Vector3(1f, 10f, 40f));
+            JumpUp(host);
+            host.Input.aimDirection = Vector3.right;
+            return host;
+        }
+
         [Fact]
         public void AirJumpNextToAWallKicksOffIt()
         {
-            using Host host = new Host();
-            host.Run();
-            Game.AddWorldBox(new Vector3(1.5f, 5f, 0f), new Vector3(1f, 10f, 40f));
-            JumpUp(host);
-            host.Input.aimDirection = Vector3.right;
+            using Host host = JumpAtWall(1.5f);
 
             Host.Tap(ref host.Input.jump);
 
@@ -81,11 +87,7 @@ namespace SybilMod.Tests
         [Fact]
         public void DropKickIntoAWallKicksOffIt()
         {
-            using Host host = new Host();
-            host.Run();
-            Game.AddWorldBox(new Vector3(4f, 5f, 0f), new Vector3(1f, 10f, 40f));
-            JumpUp(host);
-            host.Input.aimDirection = Vector3.right;
+            using Host host = JumpAtWall(4f);
 
             Host.Tap(ref host.Input.jump);
             Engine.Step(0.3f);

@@ -76,17 +76,12 @@ namespace UnityEngine
             return clone;
         }
 
-        // A clone of a prefab or scene object is a scene object under the parent.
+        // A clone of a prefab or scene object is a scene object under the parent, or part of the
+        // prefab when the parent is one.
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
-            if (original is ScriptableObject)
-            {
-                Object copy = (Object)original.MemberwiseClone();
-                copy.name = original.name + "(Clone)";
-                return (T)copy;
-            }
             GameObject source = original as GameObject ?? ((Component)(Object)original).gameObject;
-            GameObject clone = Cloner.Clone(source, source.name + "(Clone)", parent, false, out Dictionary<Object, Object> map);
+            Cloner.Clone(source, source.name + "(Clone)", parent, parent && parent.gameObject.isAsset, out Dictionary<Object, Object> map);
             return (T)map[original];
         }
 
