@@ -43,6 +43,15 @@ namespace SybilMod.Tests
             Assert.True(host.Motor.isGrounded);
             Assert.Equal(0, host.Motor.jumpCount);
             Assert.Equal("Play_Sybil_Land", host.Sounds.Last());
+
+            // Aimed straight down with no move input the kick has no horizontal speed, so its
+            // landing carries nothing and air steering stays.
+            host.Input.aimDirection = Vector3.down;
+            JumpUp(host);
+            Host.Tap(ref host.Input.jump);
+            Engine.Step(2f);
+            Assert.True(host.Motor.isGrounded);
+            Assert.Equal(0.25f, host.Motor.airControl);
         }
 
         [Fact]

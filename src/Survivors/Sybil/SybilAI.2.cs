@@ -63,8 +63,9 @@ namespace SybilMod.Survivors.Sybil
             secondaryDriver.customName = "Use Secondary First Bomb";
             secondaryDriver.skillSlot = RoR2.SkillSlot.Secondary;
             secondaryDriver.requireSkillReady = true;
-            secondaryDriver.minDistance = 0f;
-            secondaryDriver.maxDistance = 8f;
+            // The throw starts past melee range, where the primary does not match first.
+            secondaryDriver.minDistance = 8f;
+            secondaryDriver.maxDistance = 40f;
             secondaryDriver.selectionRequiresTargetLoS = false;
             secondaryDriver.selectionRequiresOnGround = false;
             secondaryDriver.selectionRequiresAimTarget = false;

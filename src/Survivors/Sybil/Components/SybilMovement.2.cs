@@ -129,7 +129,8 @@ namespace SybilMod.Survivors.Sybil.Components
             {
                 // Air control is zeroed while carrying, because the motor's own steering would
                 // fight the horizontal velocity written each tick.
-                motor.airControl = 0f;
+                // A carry of no speed keeps the default.
+                motor.airControl = carrySpeed > 0f ? 0f : defaultAirControl;
             }
         }
 

@@ -183,8 +183,8 @@ namespace SybilMod.Survivors.Sybil.Components {
             this.longJumpGravity = lowGravity;
             this.landedTimer = 0f;
             // With air control at zero, the motor's own air steering does not act on top of the
-            // carried velocity.
-            if (this.motor) this.motor.airControl = 0f;
+            // carried velocity. A carry of no speed runs no carry, so it keeps the default.
+            if (this.motor) this.motor.airControl = this.carrySpeed > 0f ? 0f : this.defaultAirControl;
         }
 
         public void StopCarry() {
