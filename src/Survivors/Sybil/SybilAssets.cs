@@ -185,7 +185,7 @@ namespace SybilMod.Survivors.Sybil
                 PointLongEndForward(model.transform);
 
                 // The caster's model scale, enlarged by half.
-                model.transform.localScale = Vector3.one * 1.25f * 1.5f;
+                model.transform.localScale = Vector3.one * SybilSurvivor.modelScale * 1.5f;
             }
             else
             {

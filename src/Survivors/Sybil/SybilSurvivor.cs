@@ -47,10 +47,10 @@ namespace SybilMod.Survivors.Sybil
             healthRegen = 1.5f,
             armor = 0f,
 
-            moveSpeed = 6.6f,
+            moveSpeed = SybilStaticValues.moveSpeed,
 
-            jumpPower = 17f,
-            jumpCount = 5,
+            jumpPower = SybilStaticValues.jumpPower,
+            jumpCount = SybilStaticValues.jumpCount,
 
             cameraParamsVerticalOffset = 1.37f,
             cameraParamsDepth = -10f,
@@ -351,7 +351,7 @@ namespace SybilMod.Survivors.Sybil
             ModelSkinController skinController = model.AddComponent<ModelSkinController>();
             SkinnedMeshRenderer[] meshes = model.GetComponentsInChildren<SkinnedMeshRenderer>(true);
 
-            List<SkinDef> skincontrollerSkindefs = new List<SkinDef>();
+            List<SkinDef> skinDefs = new List<SkinDef>();
 
             foreach ((string key, string displayName) in outfits)
             {
@@ -384,10 +384,10 @@ namespace SybilMod.Survivors.Sybil
 
                 // Skins keep the order of outfits with skipped ones left out, so the default skin
                 // is always first.
-                skincontrollerSkindefs.Add(skin);
+                skinDefs.Add(skin);
             }
 
-            skinController.skins = skincontrollerSkindefs.ToArray();
+            skinController.skins = skinDefs.ToArray();
 
             // Start in the default outfit.
             ShowOutfit(model, "");

@@ -28,26 +28,19 @@ namespace SybilMod.Survivors.Sybil
 			Modules.Language.Add(prefix + "DEFAULT_SKIN_NAME", "Default");
 
 			Modules.Language.Add(prefix + "PASSIVE_NAME", "Sun Greaves");
-			// The 2.5 shown here should stay in step with the damage coefficient in DropKick.
-			Modules.Language.Add(prefix + "PASSIVE_DESCRIPTION", "Air jumps are <style=cIsUtility>drop kicks</style> for <style=cIsDamage>" + Percent(2.5f) + " damage</style> that <style=cIsUtility>bounce</style> off walls and enemies. Hold <style=cIsUtility>Sprint</style> against a wall to <style=cIsUtility>wall ride</style>. Hits build <style=cIsDamage>magical power</style>: level 2 widens swings, level 3 adds damage. <style=cIsUtility>Immune to fall damage</style>.");
+			Modules.Language.Add(prefix + "PASSIVE_DESCRIPTION", "Air jumps are <style=cIsUtility>drop kicks</style> for <style=cIsDamage>" + Percent(SybilStaticValues.dropKickDamageCoefficient) + " damage</style> that <style=cIsUtility>bounce</style> off walls and enemies. Hold <style=cIsUtility>Sprint</style> against a wall to <style=cIsUtility>wall ride</style>. Hits build <style=cIsDamage>magical power</style>: level 2 widens swings, level 3 adds damage. <style=cIsUtility>Immune to fall damage</style>.");
 
 			Modules.Language.Add(prefix + "PRIMARY_NAME", "Dream Breaker");
-			Modules.Language.Add(prefix + "PRIMARY_DESCRIPTION", "<style=cIsUtility>Agile.</style> Swing for <style=cIsDamage>" + Percent(2.4f) + " damage</style>. Every third swing deals <style=cIsDamage>" + Percent(3.4f) + "</style>. Aerial hits <style=cIsUtility>bounce you upward</style>.");
+			Modules.Language.Add(prefix + "PRIMARY_DESCRIPTION", "<style=cIsUtility>Agile.</style> Swing for <style=cIsDamage>" + Percent(SybilStaticValues.swingDamageCoefficient) + " damage</style>. Every third swing deals <style=cIsDamage>" + Percent(SybilStaticValues.finisherDamageCoefficient) + "</style>. Aerial hits <style=cIsUtility>bounce you upward</style>.");
 
 			Modules.Language.Add(prefix + "SECONDARY_THROW_NAME", "Throw Dream Breaker");
-			// The 5 shown here should stay in step with the thrown projectile's damage in
-			// ThrowWeapon.
-			Modules.Language.Add(prefix + "SECONDARY_THROW_DESCRIPTION", "Throw your weapon for <style=cIsDamage>" + Percent(5f) + " damage</style>. It hovers over the target, then returns. <style=cIsUtility>Drop kick</style> it to send it at the marked enemy for <style=cIsDamage>+" + Percent(3f) + "</style> per kick. While it's out, your primary kicks for <style=cIsDamage>" + Percent(1.6f) + "</style>.");
+			Modules.Language.Add(prefix + "SECONDARY_THROW_DESCRIPTION", "Throw your weapon for <style=cIsDamage>" + Percent(SybilStaticValues.throwDamageCoefficient) + " damage</style>. It hovers over the target, then returns. <style=cIsUtility>Drop kick</style> it to send it at the marked enemy for <style=cIsDamage>+" + Percent(SybilStaticValues.weaponKickStackCoefficient) + "</style> per kick. While it's out, your primary kicks for <style=cIsDamage>" + Percent(SybilStaticValues.unarmedDamageCoefficient) + "</style>.");
 
 			Modules.Language.Add(prefix + "UTILITY_NAME", "Slide / Sunsetter");
-			// The 4 and 5 shown here should stay in step with the plunge and landing coefficients
-			// in Sunsetter.
-			Modules.Language.Add(prefix + "UTILITY_DESCRIPTION", "<style=cIsUtility>Ground:</style> slide forward, briefly <style=cIsUtility>invulnerable</style>. Jump to <style=cIsUtility>long jump</style>. <style=cIsUtility>Air:</style> plunge for <style=cIsDamage>" + Percent(4f) + "</style>, landing for <style=cIsDamage>" + Percent(5f) + " damage</style> around you. Jump on landing to <style=cIsUtility>high jump</style>.");
+			Modules.Language.Add(prefix + "UTILITY_DESCRIPTION", "<style=cIsUtility>Ground:</style> slide forward, briefly <style=cIsUtility>invulnerable</style>. Jump to <style=cIsUtility>long jump</style>. <style=cIsUtility>Air:</style> plunge for <style=cIsDamage>" + Percent(SybilStaticValues.plungeDamageCoefficient) + "</style>, landing for <style=cIsDamage>" + Percent(SybilStaticValues.plungeLandDamageCoefficient) + " damage</style> around you. Jump on landing to <style=cIsUtility>high jump</style>.");
 
 			Modules.Language.Add(prefix + "SPECIAL_NAME", "Heal");
-			// The 0.1 and 0.2 shown here should stay in step with the HealFraction arguments in
-			// Heal.
-			Modules.Language.Add(prefix + "SPECIAL_DESCRIPTION", "Spend all <style=cIsDamage>magical power</style> to <style=cIsHealing>heal " + Percent(0.1f) + "</style> plus <style=cIsHealing>" + Percent(0.2f) + " per level</style>.");
+			Modules.Language.Add(prefix + "SPECIAL_DESCRIPTION", "Spend all <style=cIsDamage>magical power</style> to <style=cIsHealing>heal " + Percent(SybilStaticValues.healBase) + "</style> plus <style=cIsHealing>" + Percent(SybilStaticValues.healPerLevel) + " per level</style>.");
 		}
 
 		public static void AddSkinName(string token, string name)

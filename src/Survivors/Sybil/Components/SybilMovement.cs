@@ -33,7 +33,7 @@ namespace SybilMod.Survivors.Sybil.Components {
         /// <summary>
         /// Each ride that starts spends one, and OnLanded puts it back to 6.
         /// </summary>
-        public int wallRidesLeft = 6;
+        public int wallRidesLeft = SybilStaticValues.wallRides;
         private float wallRideTimer;
         private Vector3 wallNormal;
         private Vector3 wallTangent;
@@ -160,7 +160,7 @@ namespace SybilMod.Survivors.Sybil.Components {
         // Landing re-arms the backflip and the full allowance of wall rides.
         private void OnLanded() {
             this.EndAirAnimation();
-            this.wallRidesLeft = 6;
+            this.wallRidesLeft = SybilStaticValues.wallRides;
             this.backflipReady = true;
             Util.PlaySound("Play_Sybil_Land", base.gameObject);
         }
@@ -203,7 +203,7 @@ namespace SybilMod.Survivors.Sybil.Components {
                 this.landedTimer += dt;
                 // Leaving the ground resets the timer, so the carry only ends after 0.25 s of
                 // unbroken ground contact.
-                if (this.landedTimer > 0.25f) this.StopCarry();
+                if (this.landedTimer > SybilStaticValues.bunnyhopWindow) this.StopCarry();
                 return;
             }
             this.landedTimer = 0f;
@@ -214,12 +214,12 @@ namespace SybilMod.Survivors.Sybil.Components {
             if (strafe.sqrMagnitude > 0.01f) {
                 // The speed argument is 0, so the direction stays unit length. At a 0.02 s tick it
                 // turns at most 0.08 rad, about 4.6°.
-                this.carryDirection = Vector3.RotateTowards(this.carryDirection, strafe.normalized, 4f * dt, 0f);
+                this.carryDirection = Vector3.RotateTowards(this.carryDirection, strafe.normalized, SybilStaticValues.carryTurnRate * dt, 0f);
             }
 
             // Speed bleeds at 1.5 per second and never drops below move speed. For example, 20
             // with a move speed of 7 takes about 8.7 s to reach the floor.
-            this.carrySpeed = Mathf.Max(floor, this.carrySpeed - 1.5f * dt);
+            this.carrySpeed = Mathf.Max(floor, this.carrySpeed - SybilStaticValues.carryDecay * dt);
             Vector3 velocity = this.motor.velocity;
             Vector3 horizontal = this.carryDirection * this.carrySpeed;
             velocity.x = horizontal.x;
@@ -228,7 +228,7 @@ namespace SybilMod.Survivors.Sybil.Components {
             if (this.longJumpGravity && velocity.y < 0f) {
                 // While falling, a fifth of gravity's pull is given back, so a long jump falls at
                 // about 80% gravity.
-                velocity.y += -Physics.gravity.y * 0.19999999f * dt;
+                velocity.y += -Physics.gravity.y * (1f - SybilStaticValues.longJumpGravityScale) * dt;
             }
             this.motor.velocity = velocity;
             // Ending here restores the air control, so normal air steering takes over once the
@@ -294,8 +294,8 @@ namespace SybilMod.Survivors.Sybil.Components {
             float along = Mathf.Abs(Vector3.Dot(travel, normal));
             // A head-on aim (along = 1) gives 18 up and 7.2 out. A grazing aim (along = 0) gives
             // 15 up and 12 out.
-            float upward = Mathf.Lerp(15f, 18f, along);
-            float outward = Mathf.Lerp(12f, 7.2000003f, along);
+            float upward = Mathf.Lerp(SybilStaticValues.wallKickUp, 18f, along);
+            float outward = Mathf.Lerp(SybilStaticValues.wallKickOut, SybilStaticValues.wallKickOut * 0.6f, along);
             Vector3 velocity = exit.normalized * outward;
             velocity.y = upward;
 
@@ -341,10 +341,10 @@ namespace SybilMod.Survivors.Sybil.Components {
             this.wallTangent.Normalize();
 
             // The small push into the wall keeps the body against it.
-            Vector3 velocity = this.wallTangent * 12f - this.wallNormal * 2f;
+            Vector3 velocity = this.wallTangent * SybilStaticValues.wallRideSpeed - this.wallNormal * 2f;
             // Vertical speed goes from +1.5 at the start to -2 when the 0.8 s run out. For
             // example, it is -0.25 with 0.4 s left.
-            velocity.y = Mathf.Lerp(1.5f, -2f, 1f - this.wallRideTimer / 0.8f);
+            velocity.y = Mathf.Lerp(1.5f, -2f, 1f - this.wallRideTimer / SybilStaticValues.wallRideDuration);
             this.motor.velocity = velocity;
         }
 
@@ -367,7 +367,7 @@ namespace SybilMod.Survivors.Sybil.Components {
 
             this.wallRiding = true;
             this.wallRidesLeft--;
-            this.wallRideTimer = 0.8f;
+            this.wallRideTimer = SybilStaticValues.wallRideDuration;
             this.wallNormal = normal;
             this.wallTangent = tangent.normalized;
             // The carry is stopped so it neither resumes after the ride nor keeps air control at
@@ -397,9 +397,9 @@ namespace SybilMod.Survivors.Sybil.Components {
         public void AddPower(float amount) {
             int before = this.PowerLevel;
             // The cap of 24 is three full levels.
-            this.powerCharge = Mathf.Min(this.powerCharge + amount, 24f);
+            this.powerCharge = Mathf.Min(this.powerCharge + amount, SybilStaticValues.maxPowerLevel * SybilStaticValues.powerPerLevel);
             // For example, a charge of 17.5 gives level 2 and a charge buff count of 17.
-            int level = Mathf.FloorToInt(this.powerCharge / 8f);
+            int level = Mathf.FloorToInt(this.powerCharge / SybilStaticValues.powerPerLevel);
             this.body.SetBuffCount(SybilAssets.chargeBuff.buffIndex, Mathf.FloorToInt(this.powerCharge));
             // The level buff and the sound are only touched when the level changes. The previous
             // level is read back from the buff count.
@@ -413,8 +413,8 @@ namespace SybilMod.Survivors.Sybil.Components {
         public int SpendPower(int levels) {
             int spent = Mathf.Min(levels, this.PowerLevel);
             // Partial charge is kept. For example, spending 2 levels from 20 leaves 4.
-            this.powerCharge = Mathf.Max(0f, this.powerCharge - spent * 8f);
-            this.body.SetBuffCount(SybilAssets.powerBuff.buffIndex, Mathf.FloorToInt(this.powerCharge / 8f));
+            this.powerCharge = Mathf.Max(0f, this.powerCharge - spent * SybilStaticValues.powerPerLevel);
+            this.body.SetBuffCount(SybilAssets.powerBuff.buffIndex, Mathf.FloorToInt(this.powerCharge / SybilStaticValues.powerPerLevel));
             this.body.SetBuffCount(SybilAssets.chargeBuff.buffIndex, Mathf.FloorToInt(this.powerCharge));
             return spent;
         }
@@ -433,7 +433,7 @@ namespace SybilMod.Survivors.Sybil.Components {
             }
 
             float currentCharge = this.body.GetBuffCount(SybilAssets.chargeBuff);
-            int segments = 3;
+            int segments = SybilStaticValues.maxPowerLevel;
             // Sizes are given for 1080 px of screen height. At 1440 they scale by 1.33.
             float scale = Screen.height / 1080f;
             float totalWidth = 300f * scale;
@@ -451,7 +451,7 @@ namespace SybilMod.Survivors.Sybil.Components {
                 GUI.DrawTexture(rect, white);
                 // For example, a charge of 13 fills segment 0 fully, segment 1 to 0.625 and leaves
                 // segment 2 empty.
-                float fill = Mathf.Clamp01(currentCharge / 8f - i);
+                float fill = Mathf.Clamp01(currentCharge / SybilStaticValues.powerPerLevel - i);
                 GUI.color = fill >= 1f ? new Color(0.78f, 0.6f, 1f) : new Color(0.5f, 0.38f, 0.75f);
                 GUI.DrawTexture(new Rect(rect.x + 2f, rect.y + 2f, (rect.width - 4f) * fill, rect.height - 4f), white);
             }

@@ -101,13 +101,13 @@ namespace SybilMod.Survivors.Sybil.Components {
                     // per second.
                     if (victimLive) MoveTo(this.hovered.body.corePosition + Vector3.up * (this.hovered.body.radius + catchDistance), 25f, dt);
                     // It goes back once the victim dies or after 0.9 s.
-                    if (!victimLive || this.modeAge >= 0.9f) this.SetMode(Mode.Returning);
+                    if (!victimLive || this.modeAge >= SybilStaticValues.weaponHoverTime) this.SetMode(Mode.Returning);
                     break;
                 }
                 case Mode.Returning: {
                     // Return speed starts at 2 (set in SetMode) and grows by 6 per second up to
                     // 14, reaching the cap after about 2 s.
-                    this.returnSpeed = Mathf.Min(this.returnSpeed + 6f * dt, 14f);
+                    this.returnSpeed = Mathf.Min(this.returnSpeed + 6f * dt, SybilStaticValues.weaponReturnSpeed);
                     MoveTo(body.corePosition, this.returnSpeed, dt);
                     // Destroying the weapon on the catch makes HasOut false, and SybilMovement
                     // reads that as the catch.
@@ -136,7 +136,7 @@ namespace SybilMod.Survivors.Sybil.Components {
 
         private void Fly(CharacterBody body, float dt) {
             // The weapon flies at 55 per second.
-            Vector3 step = this.direction * 55f * dt;
+            Vector3 step = this.direction * SybilStaticValues.weaponSpeed * dt;
 
             RaycastHit wall;
             // The ray reaches 0.3 past this tick's step. The weapon is then placed 0.4 short of
@@ -156,7 +156,7 @@ namespace SybilMod.Survivors.Sybil.Components {
                 this.hovered = victim;
                 this.SetMode(Mode.Hovering);
             }
-            else if (this.modeAge >= 0.7f) {
+            else if (this.modeAge >= SybilStaticValues.weaponFlightTime) {
                 this.SetMode(Mode.Returning);
             }
         }
@@ -182,7 +182,7 @@ namespace SybilMod.Survivors.Sybil.Components {
             DamageInfo damageInfo = new DamageInfo {
                 attacker = body.gameObject,
                 inflictor = base.gameObject,
-                damage = this.projectileDamage ? this.projectileDamage.damage : body.damage * 5f,
+                damage = this.projectileDamage ? this.projectileDamage.damage : body.damage * SybilStaticValues.throwDamageCoefficient,
                 crit = this.projectileDamage && this.projectileDamage.crit,
                 position = base.transform.position,
                 force = this.direction * 1500f,
@@ -202,7 +202,7 @@ namespace SybilMod.Survivors.Sybil.Components {
         public static bool TryKickAuthority(CharacterBody body) {
             SybilWeaponProjectile self = SybilWeaponProjectile.Find(body.gameObject);
             if (!self || self.kickCooldown > 0f) return false;
-            if (Vector3.Distance(body.corePosition, self.transform.position) > 2.6f) return false;
+            if (Vector3.Distance(body.corePosition, self.transform.position) > SybilStaticValues.weaponReach) return false;
 
             // Kicked at the picked target if there is one, otherwise along the aim.
             Vector3 facing = body.inputBank ? body.inputBank.aimDirection : body.transform.forward;
@@ -269,7 +269,7 @@ namespace SybilMod.Survivors.Sybil.Components {
             this.direction = kickDirection.normalized;
 
             // A kick adds damage on top of the throw's.
-            if (this.projectileDamage) this.projectileDamage.damage += body.damage * 3f;
+            if (this.projectileDamage) this.projectileDamage.damage += body.damage * SybilStaticValues.weaponKickStackCoefficient;
 
             // Enemies hit earlier can be struck again on the new flight.
             this.hitThisFlight.Clear();

@@ -126,7 +126,7 @@ namespace SybilMod.Survivors.Sybil.SkillStates
                 Vector3 velocity = characterMotor.velocity;
                 // The upward speed is raised to at least 13. A fall at -8 becomes 13, a rise at 20
                 // stays 20, and horizontal speed is untouched.
-                velocity.y = Mathf.Max(velocity.y, 13.0f);
+                velocity.y = Mathf.Max(velocity.y, SybilStaticValues.ascendantBounce);
                 characterMotor.velocity = velocity;
                 Util.PlaySound("Play_Sybil_Bounce", gameObject);
             }

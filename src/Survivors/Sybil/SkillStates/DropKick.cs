@@ -48,7 +48,7 @@ namespace SybilMod.Survivors.Sybil.SkillStates
                 attacker = gameObject,
                 inflictor = gameObject,
                 teamIndex = GetTeam(),
-                damage = 2.5f * damageStat,
+                damage = SybilStaticValues.dropKickDamageCoefficient * damageStat,
                 procCoefficient = 1.0f,
                 hitEffectPrefab = SybilAssets.hitEffect,
                 forceVector = direction * 1200.0f,
@@ -75,7 +75,7 @@ namespace SybilMod.Survivors.Sybil.SkillStates
                 // any fall. 20 becomes 10, then 5.
                 characterMotor.velocity = new Vector3(velocity.x * 0.5f, Mathf.Max(velocity.y, 0f) * 0.5f, velocity.z * 0.5f);
 
-                if (fixedAge < 0.08f)
+                if (fixedAge < SybilStaticValues.dropKickWindup)
                 {
                     return;
                 }
@@ -86,7 +86,7 @@ namespace SybilMod.Survivors.Sybil.SkillStates
 
             // The kick moves her 16 units per second forward, falling no faster than 6 units per
             // second. Upward speed is kept.
-            Vector3 v = direction * 16f;
+            Vector3 v = direction * SybilStaticValues.dropKickSpeed;
             v.y = Mathf.Max(characterMotor.velocity.y, -6f);
             characterMotor.velocity = v;
             characterMotor.moveDirection = Vector3.zero;
@@ -121,7 +121,7 @@ namespace SybilMod.Survivors.Sybil.SkillStates
             }
 
             // On landing or after 0.4 s, the kick speed is handed on as carried speed.
-            if (characterMotor.isGrounded || fixedAge >= 0.4f)
+            if (characterMotor.isGrounded || fixedAge >= SybilStaticValues.dropKickDuration)
             {
                 if (movement)
                 {

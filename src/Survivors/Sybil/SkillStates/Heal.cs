@@ -25,7 +25,7 @@ namespace SybilMod.Survivors.Sybil.SkillStates
             // The power level is read once on entry, and that value caps what SpendPower takes
             // later.
             levels = movement ? movement.PowerLevel : 0;
-            duration = 1.1f;
+            duration = SybilStaticValues.healDuration;
 
             // With no power there is no heal and no slowdown, only a short fizzle of 0.1 s.
             if (levels <= 0)
@@ -61,7 +61,7 @@ namespace SybilMod.Survivors.Sybil.SkillStates
                 {
                     int spent = movement.SpendPower(levels);
                     // For example, 2 levels spent heals 0.10 + 0.40 = 50% of max health.
-                    healthComponent.HealFraction(0.10f + 0.20f * spent, default);
+                    healthComponent.HealFraction(SybilStaticValues.healBase + SybilStaticValues.healPerLevel * spent, default);
                 }
 
                 Util.PlaySound("Play_Sybil_Heal", gameObject);

@@ -36,7 +36,7 @@ namespace SybilMod.Survivors.Sybil.SkillStates
             horizontal.y = 0;
             // She starts at 23 units per second or faster, keeping any greater speed she entered
             // with.
-            speed = Mathf.Max(23f, horizontal.magnitude);
+            speed = Mathf.Max(SybilStaticValues.slideSpeed, horizontal.magnitude);
 
             if (characterDirection)
             {
@@ -53,7 +53,7 @@ namespace SybilMod.Survivors.Sybil.SkillStates
             if (NetworkServer.active)
             {
                 // The 0.12 s invincibility buff is granted on the server only.
-                characterBody.AddTimedBuff(RoR2Content.Buffs.HiddenInvincibility, 0.12f);
+                characterBody.AddTimedBuff(RoR2Content.Buffs.HiddenInvincibility, SybilStaticValues.slideInvincibility);
             }
         }
 
@@ -74,10 +74,10 @@ namespace SybilMod.Survivors.Sybil.SkillStates
 
             // The cubic ease holds speed near the entry value for most of the slide. At half time
             // she is only 12.5% of the way toward 1.6 times move speed.
-            float progress = fixedAge / 0.95f;
-            float target2 = Mathf.Lerp(speed, characterBody.moveSpeed * 1.6f, progress * progress * progress);
+            float progress = fixedAge / SybilStaticValues.slideDuration;
+            float targetSpeed = Mathf.Lerp(speed, characterBody.moveSpeed * 1.6f, progress * progress * progress);
 
-            Vector3 velocity = direction * target2;
+            Vector3 velocity = direction * targetSpeed;
             // Vertical velocity is kept, so gravity and slopes still act.
             velocity.y = characterMotor.velocity.y;
             characterMotor.velocity = velocity;
@@ -90,11 +90,11 @@ namespace SybilMod.Survivors.Sybil.SkillStates
             // The long jump inherits the speed of this tick's slide.
             if (inputBank.jump.justPressed)
             {
-                LongJump(target2);
+                LongJump(targetSpeed);
                 return;
             }
 
-            if (fixedAge >= 0.95f)
+            if (fixedAge >= SybilStaticValues.slideDuration)
             {
                 outer.SetNextStateToMain();
             }
@@ -104,8 +104,8 @@ namespace SybilMod.Survivors.Sybil.SkillStates
         private void LongJump(float slideSpeed)
         {
             // At least 22 units per second forward, but only 0.65 times jump power upward.
-            Vector3 velocity = direction * Mathf.Max(22f, slideSpeed);
-            velocity.y = characterBody.jumpPower * 0.65f;
+            Vector3 velocity = direction * Mathf.Max(SybilStaticValues.longJumpSpeed, slideSpeed);
+            velocity.y = characterBody.jumpPower * SybilStaticValues.longJumpUp;
             // She is ungrounded before velocity is set, so the motor does not keep her stuck to
             // the floor.
             characterMotor.Motor.ForceUnground();

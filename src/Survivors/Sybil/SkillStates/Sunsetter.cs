@@ -38,7 +38,7 @@ namespace SybilMod.Survivors.Sybil.SkillStates
                 attacker = gameObject,
                 inflictor = gameObject,
                 teamIndex = GetTeam(),
-                damage = 4.0f * damageStat,
+                damage = SybilStaticValues.plungeDamageCoefficient * damageStat,
                 procCoefficient = 1.0f,
                 hitEffectPrefab = SybilAssets.hitEffect,
                 forceVector = Vector3.down * 1500.0f,
@@ -75,12 +75,12 @@ namespace SybilMod.Survivors.Sybil.SkillStates
                 }
 
                 // plunging turns true at 0.3 s. The first falling tick is the next FixedUpdate.
-                plunging = fixedAge >= 0.3f;
+                plunging = fixedAge >= SybilStaticValues.plungeStartup;
                 return;
             }
 
             // She falls at a constant 50 units per second with no horizontal drift.
-            characterMotor.velocity = new Vector3(0f, -50.0f, 0f);
+            characterMotor.velocity = new Vector3(0f, -SybilStaticValues.plungeSpeed, 0f);
             attack.Fire();
 
             if (characterMotor.isGrounded || fixedAge > maxPlungeTime)
@@ -108,7 +108,7 @@ namespace SybilMod.Survivors.Sybil.SkillStates
             EffectManager.SpawnEffect(SybilAssets.plungeLandEffect, new EffectData
             {
                 origin = characterBody.footPosition,
-                scale = 6.0f
+                scale = SybilStaticValues.plungeLandRadius
             }, true);
 
             // Reached only from the authority path. The blast covers a 6-unit radius at her feet,
@@ -118,11 +118,11 @@ namespace SybilMod.Survivors.Sybil.SkillStates
                 attacker = gameObject,
                 inflictor = gameObject,
                 teamIndex = GetTeam(),
-                baseDamage = 5.0f * damageStat,
+                baseDamage = SybilStaticValues.plungeLandDamageCoefficient * damageStat,
                 baseForce = 800.0f,
                 bonusForce = Vector3.up * 1200.0f,
                 position = characterBody.footPosition,
-                radius = 6.0f,
+                radius = SybilStaticValues.plungeLandRadius,
                 falloffModel = BlastAttack.FalloffModel.SweetSpot,
                 procCoefficient = 1.0f,
                 crit = RollCrit(),
@@ -134,7 +134,7 @@ namespace SybilMod.Survivors.Sybil.SkillStates
             {
                 // This opens the window in which SybilMain.GroundJump turns the next ground jump
                 // into a high jump.
-                movement.highJumpTimer = 0.35f;
+                movement.highJumpTimer = SybilStaticValues.highJumpWindow;
                 movement.PlayAnimation("HardLanding", 0.4f);
             }
 

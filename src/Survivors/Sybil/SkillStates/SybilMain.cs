@@ -59,7 +59,7 @@ namespace SybilMod.Survivors.Sybil.SkillStates
 
             velocity.y = 0f;
             // Horizontal speed grows by 12% and is capped at 34: 25 becomes 28, and 32 becomes 34.
-            float speed = Mathf.Min(velocity.magnitude * 1.12f, 34f);
+            float speed = Mathf.Min(velocity.magnitude * SybilStaticValues.bunnyhopBoost, SybilStaticValues.bunnyhopCap);
             Vector3 bunny = velocity.normalized * speed;
             // The vertical speed from the base jump is kept.
             bunny.y = characterMotor.velocity.y;
@@ -79,7 +79,7 @@ namespace SybilMod.Survivors.Sybil.SkillStates
             }
 
             // Jumping next to a wall is a wall kick.
-            if (movement.FindWall(out Vector3 normal, 0.9f))
+            if (movement.FindWall(out Vector3 normal, SybilStaticValues.wallKickReach))
             {
                 movement.WallKick(normal);
                 return;
@@ -101,7 +101,7 @@ namespace SybilMod.Survivors.Sybil.SkillStates
             // Horizontal speed is 60% of move speed along the move input, and vertical speed is
             // 1.42 times jump power.
             Vector3 velocity = characterMotor.moveDirection * characterBody.moveSpeed * 0.6f;
-            velocity.y = characterBody.jumpPower * 1.42f;
+            velocity.y = characterBody.jumpPower * SybilStaticValues.highJumpPower;
             characterMotor.Motor.ForceUnground();
             characterMotor.velocity = velocity;
             movement.StopCarry();

@@ -53,7 +53,7 @@ namespace SybilMod.Survivors.Sybil.SkillStates
                     position = aim.origin + aim.direction * 0.5f,
                     rotation = Util.QuaternionSafeLookRotation(aim.direction),
                     owner = gameObject,
-                    damage = damageStat * 5.0f,
+                    damage = damageStat * SybilStaticValues.throwDamageCoefficient,
                     force = 800.0f,
                     crit = RollCrit(),
                     damageTypeOverride = DamageTypeCombo.GenericSecondary
